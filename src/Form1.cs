@@ -15,6 +15,7 @@ using Org.BouncyCastle.Pkix;
 using Org.BouncyCastle.Utilities.Collections;
 using Org.BouncyCastle.Utilities.Date;
 using Org.BouncyCastle.Ocsp;
+using OcspRespGenerator = Org.BouncyCastle.Ocsp.OCSPRespGenerator;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Security.Certificates;
 
