@@ -421,6 +421,7 @@ namespace melridex
                 HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
                 int contentLength = (int)resp.ContentLength;
                	OcspResp r =new OcspResp(resp.GetResponseStream());
+               	resp.Close();
 
                	//读取返回结果
 				if (r.Status != 0)
