@@ -28,7 +28,7 @@ namespace melridex.Tests
 		{
 			// The first start makes the test PKI and puts the stand-in CA into ca-cert/ under baseDir.
 			caUrl = StartResponder("ca");
-			form.GetType().GetField("appBaseDir", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, baseDir);
+			FieldOf(form, "appBaseDir").SetValue(form, baseDir);
 			form.Show();
 		}
 
@@ -155,7 +155,7 @@ namespace melridex.Tests
 
 		void UseStandInRoot(string url)
 		{
-			form.GetType().GetField("GZCAROOTCA", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, Base64("root"));
+			FieldOf(form, "GZCAROOTCA").SetValue(form, Base64("root"));
 			((TextBox)Field(form, "tbOCSPUrl")).Text = url;
 		}
 
@@ -211,7 +211,12 @@ namespace melridex.Tests
 
 		static object Field(object owner, string name)
 		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+			return FieldOf(owner, name).GetValue(owner);
+		}
+
+		static FieldInfo FieldOf(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 		}
 
 		static IEnumerable<Control> AllControls(Control parent)
