@@ -502,7 +502,7 @@ namespace melridex
 			{
 				return;
 			}
-			FileStream certStream  = new FileStream(fileFullName,FileMode.Open); 
+			FileStream certStream  = new FileStream(fileFullName,FileMode.Open,FileAccess.Read); 
 			BinaryReader binReader = new BinaryReader(certStream);
 			cert_data = new byte[certStream.Length]; 
 			binReader.Read(cert_data,0,(int)certStream.Length);

@@ -69,7 +69,11 @@ namespace melridex.Tests
 		{
 			string der = Path.Combine(pki, "good.der");
 			File.WriteAllBytes(der, Convert.FromBase64String(Base64("good")));
-			Click("btnOpenCertFile", der);
+			// Another program holds the file open and lets others only read it.
+			using (new FileStream(der, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				Click("btnOpenCertFile", der);
+			}
 			Assert.Equal(Base64("good"), Box().Text);
 			Click("btnOpenCertFile", Path.Combine(pki, "good.pem"));
 			Assert.Equal(Pem("good"), Box().Text);
