@@ -262,6 +262,7 @@ namespace melridex
         	
         	System.IO.StreamReader fs = new System.IO.StreamReader(certPath, System.Text.Encoding.Default);
 			string cc = fs.ReadToEnd();
+			fs.Close();
 			// TrimStart with an empty array strips leading whitespace. The rest must be bare
 			// Base64, because PEM header lines would make FromBase64String throw a
 			// FormatException, which the click handler reports.
