@@ -419,10 +419,12 @@ namespace melridex
                 outputStream.Write(ocspRequest, 0, ocspRequest.Length);
                 outputStream.Close();
                 
-                HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
-                int contentLength = (int)resp.ContentLength;
-               	OcspResp r =new OcspResp(resp.GetResponseStream());
-               	resp.Close();
+                OcspResp r;
+                using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+                {
+                	int contentLength = (int)resp.ContentLength;
+                	r =new OcspResp(resp.GetResponseStream());
+                }
 
                	//读取返回结果
 				if (r.Status != 0)

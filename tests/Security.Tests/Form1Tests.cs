@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -105,6 +107,27 @@ namespace melridex.Tests
 		{
 			UseStandInRoot("http://127.0.0.1:" + FreePort());
 			Assert.Contains("连接OCSP服务器超时！", Verify(Pem("good")));
+			// A web page where the OCSP server should be: no failed answer may keep its connection, or
+			// the third check waits for one until it times out.
+			HttpListener page = new HttpListener();
+			string pageUrl = "http://127.0.0.1:" + FreePort() + "/";
+			page.Prefixes.Add(pageUrl);
+			page.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					HttpListenerResponse response = page.GetContext().Response;
+					byte[] html = Encoding.ASCII.GetBytes("<html></html>");
+					response.OutputStream.Write(html, 0, html.Length);
+					response.Close();
+				}
+			}) { IsBackground = true }.Start();
+			UseStandInRoot(pageUrl);
+			for (int check = 0; check < 3; check++)
+			{
+				Assert.Contains("malformed response", Verify(Pem("good")));
+			}
 			UseStandInRoot(StartResponder("foreign"));
 			Assert.Contains("OCSP响应签名验证失败！", Verify(Pem("good")));
 			UseStandInRoot(StartResponder("delegated"));
