@@ -434,8 +434,8 @@ namespace melridex
                 }
               	
                	// Responses are checked in order: status first, then signature, then matching the
-               	// certificate ID. The status for a certificate is trusted only after the signature
-               	// check passes.
+               	// certificate ID, then its nextUpdate. The status for a certificate is trusted only
+               	// after the signature check passes.
                	BasicOcspResp basicResp = (BasicOcspResp)r.GetResponseObject();
                	if (!verifyOcspResponse(basicResp, caCert))
                	{
@@ -456,6 +456,12 @@ namespace melridex
                	if (singleResp == null)
                	{
 					MessageBox.Show("OCSP响应与请求的证书不匹配！","出错", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					return ;
+               	}
+               	// An answer whose nextUpdate has passed is stale and no longer tells the status.
+               	if (singleResp.NextUpdate != null && singleResp.NextUpdate.Value < DateTime.UtcNow)
+               	{
+					MessageBox.Show("OCSP响应已过期！","出错", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					return ;
                	}
                	Object certStatus = singleResp.GetCertStatus();

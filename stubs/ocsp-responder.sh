@@ -6,7 +6,8 @@
 #   APP_DIR  the folder of Security.exe; the CA goes to APP_DIR/ca-cert/<CA common name>.cer
 #   PORT     the port the responder listens on; the program uses http://127.0.0.1:PORT
 #   signer   ca (default) signs with the CA, delegated with its OCSP-signing responder, foreign
-#            with a self-signed key the CA never signed
+#            with a self-signed key the CA never signed, stale with the CA on a clock a day behind,
+#            so that each answer's nextUpdate has passed
 set -eu
 pki=$1 app=$2 port=$3 signer=${4:-ca}
 ca_name="Stand-in Issuing CA"
@@ -45,10 +46,12 @@ fi
 # readIssuerCertFile reads bare Base64 of the DER, with no header lines
 openssl x509 -in ca.pem -outform DER | base64 -w0 > "$app/ca-cert/$ca_name.cer"
 
+clock=
 case $signer in
 	ca) key=ca ;;
 	delegated) key=responder ;;
 	foreign) key=foreign ;;
+	stale) key=ca clock="faketime -f -1d" ;;
 	*) echo "unknown signer: $signer" >&2; exit 2 ;;
 esac
-exec openssl ocsp -index index.txt -port "$port" -rsigner "$key.pem" -rkey "$key.key" -CA ca.pem -nmin 5
+exec $clock openssl ocsp -index index.txt -port "$port" -rsigner "$key.pem" -rkey "$key.key" -CA ca.pem -nmin 5

@@ -132,6 +132,8 @@ namespace melridex.Tests
 			Assert.Contains("OCSP响应签名验证失败！", Verify(Pem("good")));
 			UseStandInRoot(StartResponder("delegated"));
 			Assert.Contains("证书状态正常", Verify(Pem("good")));
+			UseStandInRoot(StartResponder("stale"));
+			Assert.Contains("OCSP响应已过期！", Verify(Pem("good")));
 		}
 
 		[Fact]
