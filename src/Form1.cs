@@ -214,32 +214,27 @@ namespace melridex
         	
         	//获取原证书的信息
         	string issuerCert = cert.IssuerDN.GetValueList(X509Name.CN).OfType<string>().FirstOrDefault();
-			string ocspUrl = null;
 			// The CA certificate's issuer common name selects one of the embedded roots. Names
 			// must match exactly and case-sensitively, so "OBVAVAN Root CA" and "OBVAVAN ROOT CA1"
 			// are separate keys. Any other name returns null.
 			if (issuerCert.Equals("ROOTCA"))
 			{
-				ocspUrl = ROOTCA;
-				return cp.ReadCertificate(Convert.FromBase64String(ocspUrl));
+				return cp.ReadCertificate(Convert.FromBase64String(ROOTCA));
 			}
 			
 			if (issuerCert.Equals("OBVAVAN Root CA"))
 			{
-				ocspUrl = OBVAVANRootCA;
-				return cp.ReadCertificate(Convert.FromBase64String(ocspUrl));
+				return cp.ReadCertificate(Convert.FromBase64String(OBVAVANRootCA));
 			}
 			
 			if (issuerCert.Equals("OBVAVAN ROOT CA1"))
 			{
-				ocspUrl = OBVAVANRootCA1;
-				return cp.ReadCertificate(Convert.FromBase64String(ocspUrl));
+				return cp.ReadCertificate(Convert.FromBase64String(OBVAVANRootCA1));
 			}
 			
 			if (issuerCert.Equals("GZCA ROOT CA"))
 			{
-				ocspUrl = GZCAROOTCA;
-				return cp.ReadCertificate(Convert.FromBase64String(ocspUrl));
+				return cp.ReadCertificate(Convert.FromBase64String(GZCAROOTCA));
 			}
 			
 			return null;
