@@ -213,26 +213,26 @@ namespace melridex
 			X509CertificateParser cp = new X509CertificateParser();
         	
         	//获取原证书的信息
-        	string issuerCert = cert.IssuerDN.GetValueList(X509Name.CN).OfType<string>().FirstOrDefault();
+        	string issuerName = cert.IssuerDN.GetValueList(X509Name.CN).OfType<string>().FirstOrDefault();
 			// The CA certificate's issuer common name selects one of the embedded roots. Names
 			// must match exactly and case-sensitively, so "OBVAVAN Root CA" and "OBVAVAN ROOT CA1"
 			// are separate keys. Any other name returns null.
-			if (issuerCert.Equals("ROOTCA"))
+			if (issuerName.Equals("ROOTCA"))
 			{
 				return cp.ReadCertificate(Convert.FromBase64String(ROOTCA));
 			}
 			
-			if (issuerCert.Equals("OBVAVAN Root CA"))
+			if (issuerName.Equals("OBVAVAN Root CA"))
 			{
 				return cp.ReadCertificate(Convert.FromBase64String(OBVAVANRootCA));
 			}
 			
-			if (issuerCert.Equals("OBVAVAN ROOT CA1"))
+			if (issuerName.Equals("OBVAVAN ROOT CA1"))
 			{
 				return cp.ReadCertificate(Convert.FromBase64String(OBVAVANRootCA1));
 			}
 			
-			if (issuerCert.Equals("GZCA ROOT CA"))
+			if (issuerName.Equals("GZCA ROOT CA"))
 			{
 				return cp.ReadCertificate(Convert.FromBase64String(GZCAROOTCA));
 			}
@@ -245,11 +245,11 @@ namespace melridex
         {
 			X509CertificateParser cp = new X509CertificateParser();
         	//获取原证书的信息
-        	string issuerCert = cert.IssuerDN.GetValueList(X509Name.CN).OfType<string>().FirstOrDefault();
+        	string issuerName = cert.IssuerDN.GetValueList(X509Name.CN).OfType<string>().FirstOrDefault();
         	
         	// The CA file is looked up as <app dir>ca-cert\<issuer CN>.cer. BaseDirectory already
         	// ends with a separator. The issuer CN is used unchanged as the file name.
-        	string certPath = string.Format("{0}ca-cert\\{1}.cer",appBaseDir,issuerCert);
+        	string certPath = string.Format("{0}ca-cert\\{1}.cer",appBaseDir,issuerName);
         	if (File.Exists(certPath) == false)
         	{
         		return null;
