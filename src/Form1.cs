@@ -395,10 +395,10 @@ namespace melridex
                 //请求GDCA证书...
 				//生成证书验证请求
                 OcspReqGenerator ocspGenerator = new OcspReqGenerator();
-				// "1.3.14.3.2.26" is the SHA-1 OID. The ID hashes caCert's subject name and public
-				// key together with the user serial, so the CA certificate must be the real issuer
-				// for the responder to recognise it.
-				CertificateID id = new CertificateID("1.3.14.3.2.26",
+				// The ID hashes caCert's subject name and public key with SHA-1 and holds the user
+				// serial, so the CA certificate must be the real issuer for the responder to
+				// recognise it.
+				CertificateID id = new CertificateID(CertificateID.HashSha1,
 				                                     caCert,
 				                                     userCert.SerialNumber);
 				ocspGenerator.AddRequest(id);
@@ -422,7 +422,7 @@ namespace melridex
                 }
 
                	//读取返回结果
-				if (r.Status != 0)
+				if (r.Status != OcspRespGenerator.Successful)
                	{
 						MessageBox.Show("OCSP请求失败失败:" + getOcspResponseStatus(r.Status),"出错", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						return ;
