@@ -140,9 +140,6 @@ namespace melridex
         // 构建证书链并验证证书链
         private bool valicateCertChain1(X509Certificate userCert, X509Certificate caCert,X509Certificate rootCert) 
         {
-			X509CertificateParser cp = new X509CertificateParser();
-			X509CrlParser crlParser = new X509CrlParser();
-
             // 构建证书链
             try
             {
@@ -178,7 +175,6 @@ namespace melridex
             	pkixParams.AddCertPathChecker(checker);
 
             	PkixCertPathValidatorResult result = validator.Validate(certPath, pkixParams);
-            	PkixPolicyNode policyTree = result.PolicyTree;
             	AsymmetricKeyParameter subjectPublicKey = result.SubjectPublicKey;
 
             	// A path of three certificates with the root as anchor is expected to give exactly
@@ -417,7 +413,6 @@ namespace melridex
                 OcspResp r;
                 using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
                 {
-                	int contentLength = (int)resp.ContentLength;
                 	r =new OcspResp(resp.GetResponseStream());
                 }
 
