@@ -252,12 +252,12 @@ namespace melridex
         	}
         	
         	System.IO.StreamReader fs = new System.IO.StreamReader(certPath, System.Text.Encoding.Default);
-			string cc = fs.ReadToEnd();
+			string fileText = fs.ReadToEnd();
 			fs.Close();
 			// TrimStart with an empty array strips leading whitespace. The rest must be bare
 			// Base64, because PEM header lines would make FromBase64String throw a
 			// FormatException, which the click handler reports.
-			string data = cc.TrimStart(new char[]{});
+			string data = fileText.TrimStart(new char[]{});
 			if (String.IsNullOrEmpty(data))
 			{
 				return null;
